@@ -27,7 +27,7 @@ namespace Mivolix.PrintAdmin.SendMail
         /// <summary>
         /// メール送信バッチのパス
         /// </summary>
-        private readonly string releaseMailJobExePath = Mivolix.PrintAdmin.Common.Config.FileSection.Instance.InstallDirectory + @"Services\ReleaseMail.exe";
+        private readonly string releaseMailJobExePath = Mivolix.PrintAdmin.Common.Config.FileSection.Instance.InstallDirectory + "Services" + System.IO.Path.DirectorySeparatorChar + "ReleaseMail.exe";
 
         /// <summary>
         /// 構成ログ
