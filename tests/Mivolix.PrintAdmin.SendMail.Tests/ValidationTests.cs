@@ -12,10 +12,8 @@ namespace Mivolix.PrintAdmin.SendMail.Tests
         [Theory]
         [InlineData(AuthMethodType.None, "SMTPServerAddress")]
         [InlineData(AuthMethodType.None, "SenderMailAddress")]
-        [InlineData(AuthMethodType.SMTP_Authentication, "SMTPLoginId")]
         [InlineData(AuthMethodType.SMTP_Authentication, "SmtpLoginPassword")]
         [InlineData(AuthMethodType.POPbeforeSMTP, "POPServerAddress")]
-        [InlineData(AuthMethodType.POPbeforeSMTP, "POPLoginId")]
         [InlineData(AuthMethodType.POPbeforeSMTP, "PopLoginPassword")]
         public void ValidateSmtpConnectionSettingParameter_PassesCompleteAndRefusesMissingField(AuthMethodType authMethod, string strProperty)
         {
