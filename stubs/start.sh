@@ -18,7 +18,7 @@ update-ca-certificates >/dev/null 2>&1
 
 echo "printadmin:{PLAIN}secret" > "$run/pop.passwd"
 dovecot -c "$here/mail/dovecot.conf" stop 2>/dev/null || true
-pkill -f "$here/mail/smtpd.py" || true
+pkill -f "mail/smtpd.py" || true
 sleep 1
 dovecot -c "$here/mail/dovecot.conf"
 nohup /usr/bin/python3 "$here/mail/smtpd.py" --host 127.0.0.1 --port 2525 --ssl-port 2465 \
