@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using MimeKit;
 using Mivolix.PrintAdmin.Common.Exception;
+using Mivolix.PrintAdmin.SendMail.Internal;
 using Mivolix.PrintAdmin.SendMail.Model;
 using Mivolix.PrintAdmin.SendMail.Model.Exception;
 using Xunit;
@@ -100,6 +101,28 @@ namespace Mivolix.PrintAdmin.SendMail.Tests
             SendMail objSendMail = TestServers.SaveSetting(AuthMethodType.None, CryptMethodType.None);
             Assert.Throws<Model.Exception.FileNotFoundException>(() => objSendMail.SendTextMail(new string[] { "a@localhost" }, "subject", "body",
                 new MailAttachmentDto[] { new MailAttachmentDto { StrFilePath = "/tmp/printadmin/no-such-file" } }));
+        }
+
+        [Fact]
+        public void SMTPTransport_MessageBuildFails_ConnectsAndSendsAgain()
+        {
+            SMTPConnectionSetting objSetting = TestServers.CreateSetting(AuthMethodType.None, CryptMethodType.None);
+            MailContents objMail = new MailContents { StrFrom = objSetting.SenderMailAddress, StrToList = new string[] { "not an address" }, StrSubject = "again", StrBody = "body" };
+            TestServers.TakeReceivedMail();
+            using (SMTPTransport objSMTPTransport = new SMTPTransport(objSetting))
+            {
+                Assert.Throws<PrintAdminArgumentException>(() => objSMTPTransport.SendTextMessage(objMail));
+                objSMTPTransport.Connect(objSetting);
+                objMail.StrToList = new string[] { "a@localhost" };
+                objSMTPTransport.SendTextMessage(objMail);
+
+                objMail.ObjAttachmentContentsList = new MailAttachmentDto[] { new MailAttachmentDto { StrFilePath = "/tmp/printadmin/no-such-file" } };
+                Assert.Throws<Model.Exception.FileNotFoundException>(() => objSMTPTransport.SendHtmlMessage(objMail));
+                objSMTPTransport.Connect(objSetting);
+                objMail.ObjAttachmentContentsList = null;
+                objSMTPTransport.SendHtmlMessage(objMail);
+            }
+            Assert.Equal(2, TestServers.TakeReceivedMail().Length);
         }
     }
 }

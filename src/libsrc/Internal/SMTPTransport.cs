@@ -126,12 +126,12 @@ namespace Mivolix.PrintAdmin.SendMail.Internal
             }
             catch (Model.Exception.FileNotFoundException)
             {
-                Dispose();
+                Close();
                 throw;
             }
             catch (Exception objException)
             {
-                Dispose();
+                Close();
                 throw new PrintAdminArgumentException(string.Format(Resources.Resources.r_lSendMailInvalidMailInfo, objMailContents.StrToList, objMailContents.StrSubject), objException);
             }
             smtpClientManager.SendMessage(objMimeMessage);
@@ -192,12 +192,12 @@ namespace Mivolix.PrintAdmin.SendMail.Internal
             }
             catch (Model.Exception.FileNotFoundException)
             {
-                Dispose();
+                Close();
                 throw;
             }
             catch (Exception objException)
             {
-                Dispose();
+                Close();
                 throw new PrintAdminArgumentException(string.Format(Resources.Resources.r_lSendMailInvalidMailInfo, objMailContents.StrToList, objMailContents.StrSubject), objException);
             }
             smtpClientManager.SendMessage(objMimeMessage);
