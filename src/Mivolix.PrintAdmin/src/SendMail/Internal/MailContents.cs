@@ -123,19 +123,19 @@ namespace Mivolix.PrintAdmin.SendMail.Internal
                         //中断循环。
                         break;
                     }
-                    bool uniqueID = false;
+                    bool isDuplicated = false;
                     for (int i = 0; i < strDirPaths.Length; i++)
                     {
                         //ID有重复的情况
                         if (strDirPaths[i].Contains(jobId))
                         {
-                            uniqueID = true;
+                            isDuplicated = true;
                             //ID的重复检测中断。
                             break;
                         }
                     }
                     //没有重复，ID是唯一的，中断循环。
-                    if (!uniqueID)
+                    if (!isDuplicated)
                     {
                         break;
                     }
