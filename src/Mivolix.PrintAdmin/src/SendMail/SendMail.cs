@@ -347,10 +347,6 @@ namespace Mivolix.PrintAdmin.SendMail
             {
                 throw new PrintAdminArgumentException();
             }
-            if (null == objSMTPConnectionSetting)
-            {
-                throw new PrintAdminArgumentException();
-            }
             //メール送信サーバチェック
             if (string.IsNullOrWhiteSpace(objSMTPConnectionSetting.SMTPServerAddress))
             {
