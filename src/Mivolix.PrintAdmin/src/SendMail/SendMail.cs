@@ -170,7 +170,7 @@ namespace Mivolix.PrintAdmin.SendMail
 
             try
             {
-                using (TransactionScope obj = new TransactionScope(TransactionScopeOption.Required))
+                using (TransactionScope objTransactionScope = new TransactionScope(TransactionScopeOption.Required))
                 {
                     using (SMTPConnectionSettingDbContext objDb = SMTPConnectionSettingDbContext.CreateSMTPConnectionSettingDbContextInstance())
                     {
@@ -181,7 +181,7 @@ namespace Mivolix.PrintAdmin.SendMail
                             objDb.SaveChanges();
                             logs.Store(OperationType.INSERT, objSMTPConnectionSetting);
                             //Transaction の完了を通知します
-                            obj.Complete();
+                            objTransactionScope.Complete();
 
                         }
                         else
@@ -191,7 +191,7 @@ namespace Mivolix.PrintAdmin.SendMail
                             logs.Store(OperationType.UPDATE, objSMTPConnectionSetting);
                             objDb.SaveChanges();
                             //Transaction の完了を通知します
-                            obj.Complete();
+                            objTransactionScope.Complete();
                         }
                     }
                 }
