@@ -20,14 +20,14 @@ using Mivolix.PrintAdmin.SendMail.Model;
 
 namespace Mivolix.PrintAdmin.SendMail
 {
-    public class SendMail : Mivolix.PrintAdmin.Common.Logger.IConfigurationLoggable
+    public class SendMail : IConfigurationLoggable
     {
         #region Private Field
 
         /// <summary>
         /// メール送信バッチのパス
         /// </summary>
-        private readonly string releaseMailJobExePath = Mivolix.PrintAdmin.Common.Config.FileSection.Instance.InstallDirectory + "Services" + System.IO.Path.DirectorySeparatorChar + "ReleaseMail.exe";
+        private readonly string releaseMailJobExePath = FileSection.Instance.InstallDirectory + "Services" + System.IO.Path.DirectorySeparatorChar + "ReleaseMail.exe";
 
         /// <summary>
         /// 構成ログ
@@ -411,7 +411,7 @@ namespace Mivolix.PrintAdmin.SendMail
             }
 
             //空白要素は除く
-            List<string> newStrToList = new System.Collections.Generic.List<string>();
+            List<string> newStrToList = new List<string>();
             foreach (string strTo in strToList)
             {
                 if (!string.IsNullOrWhiteSpace(strTo))

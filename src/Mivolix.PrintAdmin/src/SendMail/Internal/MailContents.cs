@@ -42,7 +42,7 @@ namespace Mivolix.PrintAdmin.SendMail.Internal
         /// </summary>
         public static char DirectorySeparator
         {
-            get { return System.IO.Path.DirectorySeparatorChar; }
+            get { return Path.DirectorySeparatorChar; }
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace Mivolix.PrintAdmin.SendMail.Internal
         /// <returns></returns>
         private string CreateJobId()
         {
-            return System.Guid.NewGuid().ToString(guidMode);
+            return Guid.NewGuid().ToString(guidMode);
         }
     }
 }
